@@ -52,6 +52,7 @@ namespace GDI_PrinterSettings
         private const int DM_IN_BUFFER=0x00000008;
         private const int DM_OUT_BUFFER=0x00000002;
         private const Int16 DM_COLOR=0x00000800;
+        private const Int16 DMCOLOR_COLOR=2;
         private const int PRINTER_ACCESS_ADMINISTER = 0x00000004;
         private const int SERVER_ACCESS_ADMINISTER = 0x00000001;
         private const int SERVER_ACCESS_ENUMERATE = 0x00000002;
@@ -137,9 +138,9 @@ namespace GDI_PrinterSettings
         {
             printTicket.CopyCount = DMW.dmCopies;
             // 1. Orientation
-            printTicket.PageOrientation = (DMW.dmOrientation == 1 ? PageOrientation.Portrait : PageOrientation.Landscape);
+            printTicket.PageOrientation = (DMW.dmOrientation == 1 ? System.Printing.PageOrientation.Portrait : System.Printing.PageOrientation.Landscape);
             // 2. Color/MonoChrome
-            printTicket.OutputColor = (DMW.dmColor == DM_COLOR ? OutputColor.Color : OutputColor.Grayscale);
+            printTicket.OutputColor = (DMW.dmColor == DMCOLOR_COLOR ? OutputColor.Color : OutputColor.Grayscale);
             // 3. dmPrintQuality
 
             switch ((PrintResolution)DMW.dmPrintQuality)
