@@ -261,7 +261,7 @@ namespace _brateTo
                     // we only need to wait on the prt file since all other files will have finished and closed by now
                     string file = parsedArguments.inputFile.FullName;
                     // This waits on the input file with the values 600000, 50 and true. The 600000
-                    // matches the ten-minute limit given to the pdf writer below.
+                    // matches the ten-minute limit given to the pdf writer above.
                     File12d.wait_on_file(ref file, 600000, 50, true);
 
                     //and give time for last minute writes
