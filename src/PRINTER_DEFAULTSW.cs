@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.InteropServices;
 
 namespace GDI_PrinterSettings
@@ -8,8 +9,8 @@ namespace GDI_PrinterSettings
     [StructLayoutAttribute(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
     public struct PRINTER_DEFAULTSW
     {
-        public int pDatatype;
-        public int pDevMode;
+        public IntPtr pDatatype;
+        public IntPtr pDevMode;
         public int DesiredAccess;
     }
 

@@ -94,12 +94,12 @@ namespace GDI_PrinterSettings
         [DllImport("winspool.Drv", EntryPoint = "DocumentPropertiesA", SetLastError = true,
             ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern int DocumentProperties(IntPtr hwnd, IntPtr hPrinter,
-            [MarshalAs(UnmanagedType.LPStr)] string pDeviceNameg, IntPtr pDevModeOutput, ref IntPtr pDevModeInput, int fMode);
+            [MarshalAs(UnmanagedType.LPStr)] string pDeviceNameg, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
 
         [DllImport("winspool.Drv", EntryPoint = "DocumentPropertiesW", SetLastError = true,
             ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern int DocumentPropertiesW(IntPtr hwnd, IntPtr hPrinter,
-            [MarshalAs(UnmanagedType.LPStr)] string pDeviceNameg, IntPtr pDevModeOutput, ref IntPtr pDevModeInput, int fMode);
+            [MarshalAs(UnmanagedType.LPWStr)] string pDeviceNameg, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
 
         [DllImport("winspool.Drv", EntryPoint = "GetPrinterA", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true,
            CallingConvention = CallingConvention.StdCall)]
@@ -119,7 +119,7 @@ namespace GDI_PrinterSettings
 
         [DllImport("winspool.Drv", EntryPoint = "OpenPrinterW", SetLastError = true, CharSet = CharSet.Auto, ExactSpelling = true,
         CallingConvention = CallingConvention.StdCall)]
-        private static extern bool OpenPrinterW([MarshalAs(UnmanagedType.LPStr)] string  szPrinter, out IntPtr hPrinter, IntPtr pd);
+        private static extern bool OpenPrinterW([MarshalAs(UnmanagedType.LPWStr)] string  szPrinter, out IntPtr hPrinter, IntPtr pd);
 
         [DllImport("winspool.drv", EntryPoint = "SetPrinterA", SetLastError = true, CharSet = CharSet.Ansi,
         ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
@@ -181,7 +181,7 @@ namespace GDI_PrinterSettings
             // When fMode is 0 and the output pointer is null, the call returns the size the driver
             // needs for its full DEVMODE, including driver-private bytes. The buffer below is
             // sized from that.
-            sizeOfDevMode = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptr, ref ptr, 0);
+            sizeOfDevMode = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptr, ptr, 0);
             if (sizeOfDevMode > 0)
             {
                 ptrDM = Marshal.AllocCoTaskMem(sizeOfDevMode);
@@ -194,7 +194,7 @@ namespace GDI_PrinterSettings
                 }
                 try
                 {
-                    Int64 rc = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, ref yDevModeData, (Int32)nError);
+                    Int64 rc = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
                     nRet = rc;
                     // The merged result is read back here only to check that it decodes.
                     // Exceptions from the call or the decode are logged and ignored.
@@ -210,15 +210,15 @@ namespace GDI_PrinterSettings
             {
                 log12d.message_log_print("Failed to query Printer Settings: ignored");
             }
-            // The pointer is cleared without FreeHGlobal on this path, whereas
-            // ApplyPrinterSettingsA frees it.
+            Marshal.FreeHGlobal(yDevModeData);
             yDevModeData = IntPtr.Zero;
             // nRet also holds the OpenPrinter result. If the size query fails, nRet stays nonzero
             // from the open, so only a failed merge reaches this throw.
             if (nRet == 0)
             {
                 lastError = Marshal.GetLastWin32Error();
-                throw new Win32Exception(Marshal.GetLastWin32Error());
+                ClosePrinter();
+                throw new Win32Exception(lastError);
             }
             ClosePrinter();
             return Convert.ToBoolean(nRet);         // full settings now applied to printer
@@ -244,7 +244,7 @@ namespace GDI_PrinterSettings
             IntPtr ptr = IntPtr.Zero;
             // There is no size check on this path. A zero or negative size goes straight into
             // AllocCoTaskMem.
-            sizeOfDevMode = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptr, ref ptr, 0);
+            sizeOfDevMode = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptr, ptr, 0);
             ptrDM = Marshal.AllocCoTaskMem(sizeOfDevMode);
             int nError = (2 | 8 |10);
             if (logLevel > 1)
@@ -253,7 +253,7 @@ namespace GDI_PrinterSettings
             }
             try
             {
-                Int64 rc = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, ref yDevModeData, (Int32)nError);
+                Int64 rc = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
                 nRet = rc;
                 DEVMODEA PrintDM = (DEVMODEA)Marshal.PtrToStructure(ptrDM, typeof(DEVMODEA));
                 if (logLevel > 1)
@@ -290,12 +290,11 @@ namespace GDI_PrinterSettings
         {
             if (devnames.device.Length > 0)
             {
+                nRet = 0;
                 if (bln_unicode)
                 {
                     nRet = Convert.ToInt32(OpenPrinterW(devnames.device, out hPrinter, IntPtr.Zero));
                 }
-                // When bln_unicode is false, nRet still holds an older value. So the ANSI attempt
-                // only runs if that value happens to be 0.
                 if (nRet == 0)
                 {
                     nRet = Convert.ToInt32(OpenPrinter(devnames.device, out hPrinter, IntPtr.Zero));
@@ -358,14 +357,14 @@ namespace GDI_PrinterSettings
             logLevel = level;
         }
         /// <summary>
-        /// The stream is closed only when read_printer_settings returns normally. An exception
-        /// leaves the stream for the finalizer.
+        /// The stream is closed whether read_printer_settings returns or throws.
         /// </summary>
         public bool RestorePrinterSettings(FileInfo SettingsFile)
         {
-            FileStream settingsStream = SettingsFile.OpenRead();
-            read_printer_settings(settingsStream);
-            settingsStream.Close();
+            using (FileStream settingsStream = SettingsFile.OpenRead())
+            {
+                read_printer_settings(settingsStream);
+            }
             return true;
         }
         /// <summary>
@@ -515,14 +514,17 @@ namespace GDI_PrinterSettings
                     {
                         log12d.message_log_print("Acquire Print Ticket");
                     }
-                    // The ticket is changed in place on the queue's current job settings. If no
-                    // queue matches, pq stays null and the ticket is not touched.
+                    // The ticket is changed in place on the queue's current job settings.
                     printTicket = pq.CurrentJobSettings.CurrentPrintTicket;
                     if (logLevel > 0)
                     {
                         log12d.message_log_print("Synch Print Ticket");
                     }
                     SynchPrintTicket();
+                }
+                else
+                {
+                    throw new Exception("Print Queue not found");
                 }
              }
             catch (Exception ex)
@@ -532,16 +534,16 @@ namespace GDI_PrinterSettings
             }
             try
             {
-                // For an XPS-capable queue, the file is handed to the spooler by name, with the
-                // true flag for fast copy. Other queues get the document written through an
-                // XpsDocumentWriter.
+                // For an XPS-capable queue, the file is handed to the spooler by its full path,
+                // with the true flag for fast copy. Other queues get the document written
+                // through an XpsDocumentWriter.
                 if (pq != null && pq.IsXpsDevice)
                 {
                     if (logLevel > 0)
                     {
                         log12d.message_log_print("Adding Print Job to queue");
                     }
-                    pq.AddJob(XPS_file.Name, XPS_file.Name, true);
+                    pq.AddJob(XPS_file.Name, XPS_file.FullName, true);
                 }
                 else
                 {
@@ -610,7 +612,8 @@ namespace GDI_PrinterSettings
             psd.PrintToFile = true;
             psd.PrintFileName = output_file;
                 // Create and populate a FixedDocumentSequence for the XPS document
-                XpsDocument xpsDocument = new XpsDocument(inputFile.FullName, FileAccess.Read);
+            using (XpsDocument xpsDocument = new XpsDocument(inputFile.FullName, FileAccess.Read))
+            {
                 FixedDocumentSequence fixedDocSeq = xpsDocument.GetFixedDocumentSequence();
 
                 // Setup the printing
@@ -634,6 +637,7 @@ namespace GDI_PrinterSettings
                 // Send XPS document to output
                 dialog.PrintDocument(fixedDocSeq.DocumentPaginator, "oblazo Print job");
                 return true;
+            }
         }
         /// <summary>
         /// Copies a marshalable struct into a new byte array of exactly Marshal.SizeOf bytes.
@@ -1077,9 +1081,8 @@ namespace GDI_PrinterSettings
                 string pdf995killexe = uriOrigFile.LocalPath;
                 if (!File.Exists(pdf995killexe.ToString()))
                 {
-                    // Replace returns a new string that is discarded here. The path checked next
-                    // is the same one.
-                    pdf995killexe.Replace(@"\..\nt.x86", "");
+                    // Else the helper is looked for beside this assembly.
+                    pdf995killexe = new Uri(local_filenm.Replace(@"\..\nt.x86", "")).LocalPath;
                 }
                 if (File.Exists(pdf995killexe.ToString()))
                 {
@@ -1133,7 +1136,9 @@ namespace GDI_PrinterSettings
                             {
                                 if (writer != null)
                                 {
+                                    // The ini update failed: the lock taken above is released.
                                     writer.Close();
+                                    File.Delete(pdf995_flag12d);
                                 }
                             }
                         }

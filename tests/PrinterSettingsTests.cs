@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Text;
 using GDI_PrinterSettings;
 using _Logger12d;
@@ -85,6 +86,14 @@ public class PrinterSettingsTests
 
         Exception ex = Assert.Throws<Exception>(() => Restore(WriteSettings(devmode, 40000, false)));
         Assert.Equal("Checking Settings Format", ex.InnerException.Message);
+    }
+
+    // The printer-open defaults hold two pointers before the access mask, as the native structure does.
+    [Fact]
+    public void PrinterDefaultsMatchTheNativeLayout()
+    {
+        Assert.Equal(2 * IntPtr.Size, (int)Marshal.OffsetOf<PRINTER_DEFAULTS>("DesiredAccess"));
+        Assert.Equal(2 * IntPtr.Size, (int)Marshal.OffsetOf<PRINTER_DEFAULTSW>("DesiredAccess"));
     }
 
     [Fact]

@@ -177,16 +177,16 @@ namespace _brateTo
                                             _path_info.Arguments = _options + File12d.list_files_in_folder(ref parsedArguments.inputFolder, "*.tmp", false); // pdf writer knows about temp folders so dont have to append .tmp to log file folder
                                         }
                                         else
-                                            _path_info.Arguments = _options + "\"" + parsedArguments.inputFile.Name + "\"";
+                                            _path_info.Arguments = _options + "\"" + parsedArguments.inputFile.FullName + "\"";
                                         _path_info.CreateNoWindow = true;
                                         _path_info.UseShellExecute = false;
                                         _path_info.WorkingDirectory = parsedArguments.workDirectory.FullName;
                                         process.StartInfo = _path_info;
                                         process.Start();
-                                        // WaitForExit returns false on timeout without throwing,
-                                        // so a writer still running after 600000 ms (ten minutes)
-                                        // does not stop the run.
-                                        process.WaitForExit(600000); // will time out in 10 mins -should be plenty :)
+                                        // A writer still running after 600000 ms (ten minutes)
+                                        // fails the run as a pdf not written.
+                                        if (!process.WaitForExit(600000)) // will time out in 10 mins -should be plenty :)
+                                            throw new TimeoutException();
                                     }
                                     catch (Exception)
                                     {
