@@ -194,11 +194,10 @@ namespace GDI_PrinterSettings
                 }
                 try
                 {
-                    Int64 rc = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
-                    nRet = rc;
+                    nRet = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
                     // The merged result is read back here only to check that it decodes.
                     // Exceptions from the call or the decode are logged and ignored.
-                    DEVMODEW PrintDM = (DEVMODEW)Marshal.PtrToStructure(ptrDM, typeof(DEVMODEW));
+                    Marshal.PtrToStructure(ptrDM, typeof(DEVMODEW));
                 }
                 catch
                 {
@@ -253,8 +252,7 @@ namespace GDI_PrinterSettings
             }
             try
             {
-                Int64 rc = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
-                nRet = rc;
+                nRet = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
                 DEVMODEA PrintDM = (DEVMODEA)Marshal.PtrToStructure(ptrDM, typeof(DEVMODEA));
                 if (logLevel > 1)
                 {
@@ -306,18 +304,18 @@ namespace GDI_PrinterSettings
                 if (nRet == 0)
                 {
                     lastError = Marshal.GetLastWin32Error();
-                    throw new Win32Exception(Marshal.GetLastWin32Error());
+                    throw new Win32Exception(lastError);
                 }
                 if (bln_unicode)
                 {
                     // This is a size probe for level 2 printer info with a zero-length buffer. It
                     // only confirms the driver reports a nonzero size. The info itself is never
                     // fetched.
-                    GetPrinterW(hPrinter, 2, (IntPtr)0, 0, out nBytesNeeded);
+                    GetPrinterW(hPrinter, 2, IntPtr.Zero, 0, out nBytesNeeded);
                 }
                 else
                 {
-                    GetPrinter(hPrinter, 2, (IntPtr)0, 0, out nBytesNeeded);
+                    GetPrinter(hPrinter, 2, IntPtr.Zero, 0, out nBytesNeeded);
                 }
                 if (nBytesNeeded <= 0)
                 {
@@ -433,23 +431,19 @@ namespace GDI_PrinterSettings
         /// </summary>
         public bool OpenPrintQueue(ref PrintQueue pq, PrintServer ps, string PrinterName)
         {
-            PrintServer printServer = ps;
-
-            PrintQueueCollection printQueues = printServer.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, 
+            PrintQueueCollection printQueues = ps.GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, 
  EnumeratedPrintQueueTypes.Connections });
 
             IEnumerator<PrintQueue> enumerate = printQueues.GetEnumerator();
             while (enumerate.MoveNext())
             {
-                PrintQueue printer = (PrintQueue)enumerate.Current;
-            {
+                PrintQueue printer = enumerate.Current;
                 if (printer.FullName == PrinterName)
                 {
                     log12d.message_log_print("Print Queue found [" + printer.Name + "] on [" +printer.HostingPrintServer.Name+"]");
                     pq = printer;
                     return true;
                 }
-            }
             }
             return false;
         }
@@ -479,7 +473,7 @@ namespace GDI_PrinterSettings
                 }
                 if (logLevel > 0)
                 {
-                    log12d.message_log_print(String.Format("Printer Settings Applied"));
+                    log12d.message_log_print("Printer Settings Applied");
                 }
                 if (DMW.dmDeviceName == device_PDF995)
                 {
@@ -500,7 +494,7 @@ namespace GDI_PrinterSettings
                     while (retry_count < 2);
                     if (retry_count == 2)
                     {
-                        throw new Exception(String.Format("Exception: failed to get printer lock"));
+                        throw new Exception("Exception: failed to get printer lock");
                     }
                 }
                 if (logLevel > 0)
@@ -668,8 +662,8 @@ namespace GDI_PrinterSettings
                                                                                     typeof(DEVNAMESA));
                 devnames.driver = theDevNames.names;
 
-                devnames.device = ByteArrayToStr(dataIn, (int)theDevNames.iDeviceOffset);
-                devnames.output = ByteArrayToStr(dataIn, (int)theDevNames.iOutputOffset);
+                devnames.device = ByteArrayToStr(dataIn, theDevNames.iDeviceOffset);
+                devnames.output = ByteArrayToStr(dataIn, theDevNames.iOutputOffset);
             }
             else
             {
@@ -677,8 +671,8 @@ namespace GDI_PrinterSettings
                                                                                 typeof(DEVNAMESW));
                 devnames.driver = theDevNames.names;
 
-                devnames.device = UnicodeByteArrayToStr(dataIn, 2*(int)theDevNames.iDeviceOffset);
-                devnames.output = UnicodeByteArrayToStr(dataIn, 2*(int)theDevNames.iOutputOffset);
+                devnames.device = UnicodeByteArrayToStr(dataIn, 2*theDevNames.iDeviceOffset);
+                devnames.output = UnicodeByteArrayToStr(dataIn, 2*theDevNames.iOutputOffset);
             }
             gch.Free();
             return true;
@@ -699,8 +693,7 @@ namespace GDI_PrinterSettings
         }
         public static byte[] StrToByteArray(string str)
         {
-            System.Text.ASCIIEncoding encoding = new System.Text.ASCIIEncoding();
-            return encoding.GetBytes(str);
+            return System.Text.Encoding.ASCII.GetBytes(str);
         }
         public static string ByteArrayToStr(byte[] bytes, int byteFrom, int byteCount)
         {
@@ -743,8 +736,8 @@ namespace GDI_PrinterSettings
 
             foreach (byte B in Bytes)
             {
-                Result.Append(HexAlphabet[(int)(B >> 4)]);
-                Result.Append(HexAlphabet[(int)(B & 0xF)]);
+                Result.Append(HexAlphabet[B >> 4]);
+                Result.Append(HexAlphabet[B & 0xF]);
             }
             return Result.ToString();
         }
@@ -892,7 +885,6 @@ namespace GDI_PrinterSettings
                 }
                 if (settingsStream.CanRead)
                 {
-                    int settingsCount = Marshal.SizeOf(DMW);
                     b = new byte[32000];        // big enough for Devmode not sure byte worst case
                     settingsStream.Read(b, 0, 4);
                     int len = (Int32)RawDeserialize(b, typeof(Int32));
@@ -1079,12 +1071,12 @@ namespace GDI_PrinterSettings
             try
             {
                 string pdf995killexe = uriOrigFile.LocalPath;
-                if (!File.Exists(pdf995killexe.ToString()))
+                if (!File.Exists(pdf995killexe))
                 {
                     // Else the helper is looked for beside this assembly.
                     pdf995killexe = new Uri(local_filenm.Replace(@"\..\nt.x86", "")).LocalPath;
                 }
-                if (File.Exists(pdf995killexe.ToString()))
+                if (File.Exists(pdf995killexe))
                 {
 
                     string pdf995_flag12d = PDF995_GetFlagFilePath12d();
