@@ -94,12 +94,12 @@ namespace GDI_PrinterSettings
         [DllImport("winspool.Drv", EntryPoint = "DocumentPropertiesA", SetLastError = true,
             ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern int DocumentProperties(IntPtr hwnd, IntPtr hPrinter,
-            [MarshalAs(UnmanagedType.LPStr)] string pDeviceNameg, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
+            [MarshalAs(UnmanagedType.LPStr)] string pDeviceName, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
 
         [DllImport("winspool.Drv", EntryPoint = "DocumentPropertiesW", SetLastError = true,
             ExactSpelling = true, CallingConvention = CallingConvention.StdCall)]
         private static extern int DocumentPropertiesW(IntPtr hwnd, IntPtr hPrinter,
-            [MarshalAs(UnmanagedType.LPWStr)] string pDeviceNameg, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
+            [MarshalAs(UnmanagedType.LPWStr)] string pDeviceName, IntPtr pDevModeOutput, IntPtr pDevModeInput, int fMode);
 
         [DllImport("winspool.Drv", EntryPoint = "GetPrinterA", SetLastError = true, CharSet = CharSet.Ansi, ExactSpelling = true,
            CallingConvention = CallingConvention.StdCall)]
@@ -138,7 +138,7 @@ namespace GDI_PrinterSettings
         {
             printTicket.CopyCount = DMW.dmCopies;
             // 1. Orientation
-            printTicket.PageOrientation = (DMW.dmOrientation == 1 ? System.Printing.PageOrientation.Portrait : System.Printing.PageOrientation.Landscape);
+            printTicket.PageOrientation = ((PageOrientation)DMW.dmOrientation == PageOrientation.DMORIENT_PORTRAIT ? System.Printing.PageOrientation.Portrait : System.Printing.PageOrientation.Landscape);
             // 2. Color/MonoChrome
             printTicket.OutputColor = (DMW.dmColor == DMCOLOR_COLOR ? OutputColor.Color : OutputColor.Grayscale);
             // 3. dmPrintQuality
@@ -185,16 +185,15 @@ namespace GDI_PrinterSettings
             if (sizeOfDevMode > 0)
             {
                 ptrDM = Marshal.AllocCoTaskMem(sizeOfDevMode);
-                // 2 | 8 | 10 evaluates to 10 (0x0A), which is DM_OUT_BUFFER | DM_IN_BUFFER. The
-                // input DEVMODE is merged in and the result is written to ptrDM.
-                int nError = (2 | 8 | 10);
+                // The input DEVMODE is merged in and the result is written to ptrDM.
+                int fMode = DM_OUT_BUFFER | DM_IN_BUFFER;
                 if (logLevel > 1)
                 {
                     log12d.message_log_print("Merging Printer Settings");
                 }
                 try
                 {
-                    nRet = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
+                    nRet = DocumentPropertiesW(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, fMode);
                     // The merged result is read back here only to check that it decodes.
                     // Exceptions from the call or the decode are logged and ignored.
                     Marshal.PtrToStructure(ptrDM, typeof(DEVMODEW));
@@ -245,14 +244,14 @@ namespace GDI_PrinterSettings
             // AllocCoTaskMem.
             sizeOfDevMode = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptr, ptr, 0);
             ptrDM = Marshal.AllocCoTaskMem(sizeOfDevMode);
-            int nError = (2 | 8 |10);
+            int fMode = DM_OUT_BUFFER | DM_IN_BUFFER;
             if (logLevel > 1)
             {
                 log12d.message_log_print("Merging Printer Settings(ANSI)");
             }
             try
             {
-                nRet = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, (Int32)nError);
+                nRet = DocumentProperties(IntPtr.Zero, hPrinter, devnames.device, ptrDM, yDevModeData, fMode);
                 DEVMODEA PrintDM = (DEVMODEA)Marshal.PtrToStructure(ptrDM, typeof(DEVMODEA));
                 if (logLevel > 1)
                 {
