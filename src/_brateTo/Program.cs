@@ -45,7 +45,7 @@ namespace _brateTo
             public decimal version = 2.0m;
 
             [ValueArgument(typeof(decimal), 'V', "Verbosity", Description = "Set desired logging level")]
-            public decimal verbosity = (decimal)1;
+            public decimal verbosity = 1m;
 
             [BoundedValueArgument(typeof(Int32), 'f', "format", Description = "Set desired format", MinValue = 0, MaxValue = 1)]
             public Int32 format;
